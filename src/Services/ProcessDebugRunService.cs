@@ -12,6 +12,20 @@ using SDM.Process.Abstractions;
 
 namespace Plugin.Platform.Process.Services;
 
+/// <summary>
+/// Selects how StartDebugAsync starts the process.
+/// </summary>
+public enum ProcessDebugRunMode
+{
+    ProcessDebugFlow,
+    DirectProcess
+}
+
+public interface IProcessDebugRunService
+{
+    Task<ProcessDebugRunResult> StartDebugAsync(ProcessDebugRunRequest request, CancellationToken ct = default);
+}
+
 public sealed class ProcessDebugRunRequest
 {
     public required string RecipeName { get; init; }

@@ -1,0 +1,6 @@
+// Stand-in for the host's themed WPF control; compiled into the WPF project only.
+using System.Windows.Controls;
+
+namespace SDM.UI.Foundation;
+
+public class ThemedUserControl : UserControl;
