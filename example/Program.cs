@@ -1,5 +1,4 @@
-// The host's part of the start: creates the stand-ins and the plug-in's classes, starts a debug run and
-// prints the globals set, the result and the runs recorded for the recipe.
+// The host's part of the start: joins the stand-ins and the plug-in, then starts once.
 using Plugin.Platform.Process.Historian;
 using Plugin.Platform.Process.Services;
 using SDM.Core.Abstractions;
@@ -8,11 +7,6 @@ using SDM.Flow.Abstractions;
 using SDM.Flow.Models;
 using SDM.Process.Abstractions;
 
-if (args.Length < 3)
-{
-    Console.WriteLine("usage: <recipe> <driver> <chamber> [flow name ...]");
-    return 1;
-}
 var options = new ProcessHistorianOptions { SamplingIntervalMs = 100 };
 var store = new SqliteProcessDataStore(options);
 var flows = new FlowEngine(args.Length == 3 ? null : new("Example", "1", args[3..].Select(name => new FlowDef(name, name)).ToList()));
@@ -25,4 +19,3 @@ var result = await new ProcessDebugRunService(process, new OperationPolicy(), fl
 Console.WriteLine($"result: mode={result.Mode} success={result.Success} message={result.Message} flow={result.FlowName}");
 foreach (var run in await store.QueryRunsAsync(DateTime.MinValue, DateTime.MaxValue, args[0]))
     Console.WriteLine($"run {run.StartTime:s} {run.DriverName}: {run.Status}, {(await store.QuerySamplesAsync(run.ExecutionId)).Count} samples");
-return 0;

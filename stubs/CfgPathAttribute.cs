@@ -1,7 +1,6 @@
 // Stand-in for the host SDK: the settings path attribute.
 namespace BRAVANIA.Core.Cfg;
 
-[AttributeUsage(AttributeTargets.Class)]
 public sealed class CfgPathAttribute(string path) : Attribute
 {
     public string Path => path;

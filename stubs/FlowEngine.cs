@@ -1,4 +1,4 @@
-// Stand-in for the host's flow engine: a run succeeds when the flow is in the loaded project.
+// Stand-in for the host's flow engine: runs only flows of the loaded project.
 using SDM.Flow.Models;
 
 namespace SDM.Flow.Abstractions;

@@ -1,4 +1,4 @@
-// Stand-in for the host: process abstractions and a chamber driver that writes a variable each step.
+// Stand-in for the host: process abstractions and a chamber driver.
 using BRAVANIA.Process.Models;
 
 namespace SDM.Process.Abstractions;

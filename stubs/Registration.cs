@@ -3,6 +3,5 @@ namespace SDM.Plugin.SDK.Registration;
 
 public static class Registration
 {
-    [AttributeUsage(AttributeTargets.Class)]
     public sealed class SingletonAttribute<TService> : Attribute;
 }

@@ -12,7 +12,7 @@ namespace Plugin.Platform.Process.Tests;
 
 public sealed class ProcessTests
 {
-    private readonly ProcessHistorianOptions _options = new() { SamplingIntervalMs = 100 };
+    private readonly ProcessHistorianOptions _options = new();
     private readonly OperationPolicy _policy = new();
     private readonly Dictionary<string, string> _globals = [];
     private readonly SqliteProcessDataStore _store;
@@ -88,11 +88,11 @@ public sealed class ProcessTests
     {
         var old = Run(DateTime.Now.AddDays(-91));
         Run(DateTime.Now.AddDays(-89));
-        _store.Append([new(old, default, "Step", 1), new(old, default, "Step", 2)]);
+        _store.Append([new(old, default, "Step", 1)]);
         _options.RetentionDays = 0;
         Assert.Equal(0, _store.CleanupExpired());
         _options.RetentionDays = 90;
-        Assert.Equal(3, _store.CleanupExpired());
+        Assert.Equal(2, _store.CleanupExpired());
         Assert.Single(await AllRuns());
     }
 
@@ -100,15 +100,13 @@ public sealed class ProcessTests
     public async Task ViewModelShowsTheOutcomeTheRefusalAndStopsWhenDeactivated()
     {
         var model = new ProcessDebugViewModel(Service()) { RecipeName = "R1", DriverName = "Bake", ChamberKey = "C" };
+        async Task<string?> Show() { await model.StartDebugCommand.ExecuteAsync(null); return model.Message; }
         model.Activate();
-        await model.StartDebugCommand.ExecuteAsync(null);
-        Assert.Equal("制程调试已完成", model.Message);
+        Assert.Equal("制程调试已完成", await Show());
         model.Deactivate();
-        await model.StartDebugCommand.ExecuteAsync(null);
-        Assert.Equal("制程已中止", model.Message);
+        Assert.Equal("制程已中止", await Show());
         _policy.Refuse = true;
-        await model.StartDebugCommand.ExecuteAsync(null);
-        Assert.Equal("操作被拒绝：StartDebug", model.Message);
+        Assert.Equal("操作被拒绝：StartDebug", await Show());
     }
 
     private sealed class Runner(FlowRunResult result) : IFlowRunner

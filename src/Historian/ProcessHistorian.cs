@@ -4,9 +4,7 @@ using SDM.Plugin.SDK.Registration;
 
 namespace Plugin.Platform.Process.Historian;
 
-/// <summary>
-/// 공정 실행 기록과 주기적으로 샘플링한 공정 변수를 저장소에 남깁니다.
-/// </summary>
+/// <summary>공정 실행과 주기적으로 샘플링한 공정 변수를 저장합니다.</summary>
 [Registration.Singleton<IProcessHistorian>]
 public sealed class ProcessHistorian : IProcessHistorian
 {
@@ -23,7 +21,7 @@ public sealed class ProcessHistorian : IProcessHistorian
     public void OnProcessStarted(ProcessExecutionContext context, string DriverName, string recipeVersionNo)
     {
         if (!_options.Enabled) return;
-        _store.BeginRun(new ProcessRunRecord(context.ExecutionId, context.RecipeName, recipeVersionNo, DriverName,
+        _store.BeginRun(new(context.ExecutionId, context.RecipeName, recipeVersionNo, DriverName,
             context.ChamberKey, context.LotId, DateTime.Now, null, false, null, ProcessRunStatus.Running));
         _timers[context.ExecutionId] = new Timer(_ => Sample(context), null, _options.SamplingIntervalMs, _options.SamplingIntervalMs);
     }

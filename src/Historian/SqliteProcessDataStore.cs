@@ -4,9 +4,7 @@ using SDM.Plugin.SDK.Registration;
 
 namespace Plugin.Platform.Process.Historian;
 
-/// <summary>
-/// SQLite 파일에 공정 실행 기록과 샘플을 저장합니다.
-/// </summary>
+/// <summary>SQLite 파일에 공정 실행과 샘플을 저장합니다.</summary>
 [Registration.Singleton<IProcessDataStore>]
 public sealed class SqliteProcessDataStore : IProcessDataStore
 {
@@ -34,7 +32,6 @@ public sealed class SqliteProcessDataStore : IProcessDataStore
 
     public void Append(IReadOnlyList<ProcessSampleRecord> samples)
     {
-        // Nothing is written while the file is over the size cap (0: no cap).
         if (samples.Count == 0 || (_options.MaxDatabaseSizeMb > 0 &&
             new FileInfo(_databasePath).Length > _options.MaxDatabaseSizeMb * 1024L * 1024L))
             return;
@@ -60,7 +57,7 @@ public sealed class SqliteProcessDataStore : IProcessDataStore
     public Task<IReadOnlyList<ProcessSampleRecord>> QuerySamplesAsync(
         Guid executionId, int maxCount = 200000, CancellationToken ct = default) => QueryAsync(
             "SELECT * FROM ProcessSamples WHERE ExecutionId = $0 ORDER BY Timestamp, rowid LIMIT $1",
-            r => new ProcessSampleRecord(r.GetGuid(0), r.GetDateTime(1), r.GetString(2), r.GetDouble(3)),
+            r => new ProcessSampleRecord(executionId, r.GetDateTime(1), r.GetString(2), r.GetDouble(3)),
             ct, executionId, maxCount);
 
     public int CleanupExpired()
@@ -78,7 +75,6 @@ public sealed class SqliteProcessDataStore : IProcessDataStore
         return connection;
     }
 
-    /// <summary>Binds the values in order as $0, $1, ...</summary>
     private static SqliteCommand Command(SqliteConnection connection, string sql, params object?[] values)
     {
         var command = connection.CreateCommand();

@@ -5,7 +5,6 @@ using SDM.Process.Abstractions;
 
 namespace Plugin.Platform.Process.Services;
 
-/// <summary>Runs a recipe on a chamber through a named driver and records the run in the historian.</summary>
 [Registration.Singleton<IProcessService>]
 public sealed class DefaultProcessService : IProcessService
 {
@@ -20,12 +19,11 @@ public sealed class DefaultProcessService : IProcessService
 
     public async Task<ProcessExecutionResult> StartDebugAsync(string recipeName, string driverName, string chamberKey, CancellationToken ct = default)
     {
-        var driver = _drivers.FirstOrDefault(d => string.Equals(d.Name, driverName, StringComparison.OrdinalIgnoreCase));
+        var driver = _drivers.FirstOrDefault(d => d.Name.Equals(driverName, StringComparison.OrdinalIgnoreCase));
         if (driver is null)
             return new(false, $"未找到工艺驱动：{driverName}", ProcessRunStatus.Failed);
 
         var context = new ProcessExecutionContext(Guid.NewGuid(), recipeName, chamberKey);
-        // A debug start names no recipe version.
         _historian.OnProcessStarted(context, driver.Name, string.Empty);
         ProcessExecutionResult result;
         try

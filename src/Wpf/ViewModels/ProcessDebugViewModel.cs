@@ -4,9 +4,6 @@ using Plugin.Platform.Process.Services;
 
 namespace Plugin.Platform.Process.Wpf.ViewModels;
 
-/// <summary>
-/// The process debug page: recipe, driver and chamber are typed in and Start shows the outcome.
-/// </summary>
 public sealed partial class ProcessDebugViewModel : ObservableObject
 {
     private readonly IProcessDebugRunService _runService;
@@ -31,19 +28,14 @@ public sealed partial class ProcessDebugViewModel : ObservableObject
     {
         try
         {
-            var result = await _runService.StartDebugAsync(new ProcessDebugRunRequest
-            {
-                RecipeName = RecipeName,
-                DriverName = DriverName,
-                ChamberKey = ChamberKey
-            }, _pageCts?.Token ?? default);
+            var result = await _runService.StartDebugAsync(
+                new() { RecipeName = RecipeName, DriverName = DriverName, ChamberKey = ChamberKey }, _pageCts?.Token ?? default);
             Message = !result.Success ? result.Message ?? "制程调试失败"
                 : result.Mode == ProcessDebugRunMode.ProcessDebugFlow ? $"调试流程已完成：{result.FlowName}"
                 : "制程调试已完成";
         }
         catch (Exception ex)
         {
-            // The operation policy refuses a start by throwing.
             Message = ex.Message;
         }
     }
