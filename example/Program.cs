@@ -7,7 +7,7 @@ using SDM.Flow.Abstractions;
 using SDM.Flow.Models;
 using SDM.Process.Abstractions;
 
-var options = new ProcessHistorianOptions { SamplingIntervalMs = 100 };
+var options = new ProcessHistorianOptions();
 var store = new SqliteProcessDataStore(options);
 var flows = new FlowEngine(args.Length == 3 ? null : new("Example", "1", args[3..].Select(name => new FlowDef(name, name)).ToList()));
 var process = new DefaultProcessService([new SimulatedDriver("Bake", 10)], new ProcessHistorian(store, options));

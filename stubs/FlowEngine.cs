@@ -20,5 +20,5 @@ public sealed class FlowEngine(FlowProject? project) : IFlowProjectHost, IFlowRu
     public Task<FlowRunResult> RunAsync(FlowRunRequest request, CancellationToken ct) =>
         Task.FromResult(project?.Id == request.ProjectId && project!.AllFlows.Any(f => f.Id == request.FlowId)
             ? new FlowRunResult(true, null, null)
-            : new FlowRunResult(false, $"flow {request.FlowId} is not loaded", null));
+            : new FlowRunResult(false, "flow not loaded", null));
 }

@@ -1,4 +1,4 @@
-// Stand-in for the host's themed WPF control; compiled into the WPF project only.
+// Stand-in for the host's themed WPF control (in the WPF project only).
 using System.Windows.Controls;
 
 namespace SDM.UI.Foundation;

@@ -24,7 +24,7 @@ public sealed class DefaultProcessService : IProcessService
             return new(false, $"未找到工艺驱动：{driverName}", ProcessRunStatus.Failed);
 
         var context = new ProcessExecutionContext(Guid.NewGuid(), recipeName, chamberKey);
-        _historian.OnProcessStarted(context, driver.Name, string.Empty);
+        _historian.OnProcessStarted(context, driver.Name, "");
         ProcessExecutionResult result;
         try
         {
