@@ -1,4 +1,4 @@
-// Stand-in for the host's flow engine: runs only flows of the loaded project.
+// Stand-in for the host's flow engine.
 using SDM.Flow.Models;
 
 namespace SDM.Flow.Abstractions;

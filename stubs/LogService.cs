@@ -1,4 +1,4 @@
-// Stand-in for the host's log service: writes to the console.
+// Stand-in for the host's log service.
 namespace SDM.Core.Abstractions;
 
 public interface ILogService

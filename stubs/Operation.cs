@@ -1,4 +1,4 @@
-// Stand-in for the host's operation policy: allows unless set to refuse.
+// Stand-in for the host's operation policy.
 namespace SDM.Equipment.Operation;
 
 public enum OperationCommand { StartDebug }
