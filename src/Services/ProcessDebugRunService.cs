@@ -52,10 +52,10 @@ public sealed class ProcessDebugRunResult
 [Registration.Singleton<IProcessDebugRunService>]
 public sealed class ProcessDebugRunService : IProcessDebugRunService
 {
-    private readonly global::SDM.Process.Abstractions.IProcessService _processService;
+    private readonly IProcessService _processService;
     private readonly IFlowProjectHost? _flowProjectHost;
     private readonly IFlowRunner? _flowRunner;
-    private readonly SDM.Equipment.Operation.IOperationPolicyService _operationPolicy;
+    private readonly IOperationPolicyService _operationPolicy;
     private readonly ILogService? _logger;
 
     /// <summary>
@@ -63,8 +63,8 @@ public sealed class ProcessDebugRunService : IProcessDebugRunService
     /// is used.
     /// </summary>
     public ProcessDebugRunService(
-        global::SDM.Process.Abstractions.IProcessService processService,
-        SDM.Equipment.Operation.IOperationPolicyService operationPolicy,
+        IProcessService processService,
+        IOperationPolicyService operationPolicy,
         IFlowProjectHost? flowProjectHost = null,
         IFlowRunner? flowRunner = null,
         ILogService? logger = null)
