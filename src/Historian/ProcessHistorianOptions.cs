@@ -24,7 +24,7 @@ public sealed class ProcessHistorianOptions
     /// <summary>보관 일수입니다.</summary>
     [Display(Name = "Process.Settings.HistorianRetentionDays", GroupName = "Process.Group.Historian", Order = 30)]
     [Range(0, 3650)]
-    public int RetentionDays { get; set; } = 90;
+    public int RetentionDays { get; set; } = DefaultRetentionDays;
 
     /// <summary>DB 파일 최대 크기(MB)입니다.</summary>
     [Display(Name = "Process.Settings.HistorianMaxDbSizeMb", GroupName = "Process.Group.Historian", Order = 40)]
