@@ -46,7 +46,7 @@ namespace Plugin.Platform.Process.Historian
     /// </summary>
     public interface IProcessHistorian
     {
-        void OnProcessStarted(ProcessExecutionContext context, string DriverName, string recipeVersionNo);
+        void OnProcessStarted(ProcessExecutionContext context, string driverName, string recipeVersionNo);
         void OnProcessCompleted(ProcessExecutionContext context, ProcessExecutionResult result);
     }
 

@@ -18,10 +18,10 @@ public sealed class ProcessHistorian : IProcessHistorian
         _options = options;
     }
 
-    public void OnProcessStarted(ProcessExecutionContext context, string DriverName, string recipeVersionNo)
+    public void OnProcessStarted(ProcessExecutionContext context, string driverName, string recipeVersionNo)
     {
         if (!_options.Enabled) return;
-        _store.BeginRun(new(context.ExecutionId, context.RecipeName, recipeVersionNo, DriverName,
+        _store.BeginRun(new(context.ExecutionId, context.RecipeName, recipeVersionNo, driverName,
             context.ChamberKey, context.LotId, DateTime.Now, null, false, null, ProcessRunStatus.Running));
         _timers[context.ExecutionId] = new Timer(_ => Sample(context), null, _options.SamplingIntervalMs, _options.SamplingIntervalMs);
     }
